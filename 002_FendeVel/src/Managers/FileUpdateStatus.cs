@@ -1,0 +1,11 @@
+namespace FendeVel.Managers;
+
+public enum FileUpdateStatus
+{
+    Start,
+    ParamError,
+    Updating,
+    UpdateSuccess,
+    Finish,
+    Exit
+}
