@@ -1,0 +1,11 @@
+namespace Device.Manager
+{
+    public enum DeviceUpgradeStatusEnum
+    {
+        Start,
+        Upgrading,
+        Success,
+        Failed,
+        Finish
+    }
+}
