@@ -1,5 +1,5 @@
 using SoltaRa.Views.OtherVersion;
-using Common.Dialog;
+using SoltaRa.Common.Dialog;
 using Device.Manager;
 using HidDfuAPI;
 using System;
@@ -11,9 +11,9 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Upgrade;
-using Upgrade.Models;
-using Utils;
+using SoltaRa.Upgrade;
+using SoltaRa.Upgrade.Models;
+using SoltaRa.Utils;
 
 namespace SoltaRa.Views.Connect
 {

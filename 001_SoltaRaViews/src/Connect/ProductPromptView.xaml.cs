@@ -1,9 +1,9 @@
-using Common.Dialog;
+using SoltaRa.Common.Dialog;
 using Device.Manager;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using Utils;
+using SoltaRa.Utils;
 
 namespace SoltaRa.Views.Connect
 {

@@ -311,6 +311,12 @@ namespace SoltaRa.Views.Setting
         }
 
 
+        private void BtnDownloadCancel_Click(object sender, RoutedEventArgs e)
+        {
+            UpgradeFileManager.Instance.DownloadAppVersionCancel();
+            UpdateDownloadBGVisibility(false);
+        }
+
         private void UpdateDownloadBGVisibility(bool show)
         {
             if (show)
