@@ -143,4 +143,29 @@ public class UpgradeFileManagerTests
         Assert.Equal("1.1.0\n", File.ReadAllText(Path.Combine(reports.Last().Directory, "version.txt")));
         Assert.Equal("SoltaRa_V1.1.0.zip", Path.GetFileName(reports.Last().Filepath));
     }
+
+    [Fact]
+    public void CancelStopsTheAppDownload()
+    {
+        var reports = new List<UpgradeVersionStatusEnum>();
+        using var done = new ManualResetEventSlim();
+        UpgradeFileManager.Instance.SetAppVersionUpgradeCallback((status, data, progress, directory, filepath) =>
+        {
+            reports.Add(status);
+            if (status == UpgradeVersionStatusEnum.VersionDownloadStart)
+            {
+                UpgradeFileManager.Instance.DownloadAppVersionCancel();
+            }
+            else
+            {
+                done.Set();
+            }
+        });
+
+        UpgradeFileManager.Instance.DownloadAppVersion();
+        Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+        UpgradeFileManager.Instance.SetAppVersionUpgradeCallback(null);
+
+        Assert.Equal(new[] { UpgradeVersionStatusEnum.VersionDownloadStart, UpgradeVersionStatusEnum.VersionDownloadCancel }, reports);
+    }
 }
