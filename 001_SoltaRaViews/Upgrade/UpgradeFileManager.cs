@@ -79,6 +79,19 @@ namespace SoltaRa.Upgrade
             return 0;
         }
 
+        /// <summary>
+        /// VersionEqual, VersionLatest (the current version is newer) or VersionNeedUpgrade.
+        /// </summary>
+        private static UpgradeVersionStatusEnum CheckVersionStatus(string currentVersion, string latestVersion)
+        {
+            int result = CompareVersion(currentVersion, latestVersion);
+            if (result == 0)
+            {
+                return UpgradeVersionStatusEnum.VersionEqual;
+            }
+            return result > 0 ? UpgradeVersionStatusEnum.VersionLatest : UpgradeVersionStatusEnum.VersionNeedUpgrade;
+        }
+
         private static string ServerUrl(string relativeUrl)
         {
             return new Uri(new Uri(ConfigManager.Instance.GetServerUrl()), relativeUrl).ToString();
@@ -123,20 +136,12 @@ namespace SoltaRa.Upgrade
                     return;
                 }
                 UpgradeFirmwareVersionItem latest = data[0];
-                int result = CompareVersion(versionName, latest.VersionName);
-                if (result == 0)
-                {
-                    FirmwareReport(UpgradeVersionStatusEnum.VersionEqual, latest, 0, "");
-                }
-                else if (result > 0)
-                {
-                    FirmwareReport(UpgradeVersionStatusEnum.VersionLatest, latest, 0, "");
-                }
-                else
+                UpgradeVersionStatusEnum status = CheckVersionStatus(versionName, latest.VersionName);
+                if (status == UpgradeVersionStatusEnum.VersionNeedUpgrade)
                 {
                     SetUpgradeFirmwareVersion(latest);
-                    FirmwareReport(UpgradeVersionStatusEnum.VersionNeedUpgrade, latest, 0, "");
                 }
+                FirmwareReport(status, latest, 0, "");
             });
         }
 
@@ -224,20 +229,12 @@ namespace SoltaRa.Upgrade
                     AppReport(UpgradeVersionStatusEnum.None, new UpgradeAppVersionItem(), 0, "", "");
                     return;
                 }
-                int result = CompareVersion(VersionUtils.GetAppVersion(), item.VersionName);
-                if (result == 0)
-                {
-                    AppReport(UpgradeVersionStatusEnum.VersionEqual, item, 0, "", "");
-                }
-                else if (result > 0)
-                {
-                    AppReport(UpgradeVersionStatusEnum.VersionLatest, item, 0, "", "");
-                }
-                else
+                UpgradeVersionStatusEnum status = CheckVersionStatus(VersionUtils.GetAppVersion(), item.VersionName);
+                if (status == UpgradeVersionStatusEnum.VersionNeedUpgrade)
                 {
                     mUpgradeAppVersion = item;
-                    AppReport(UpgradeVersionStatusEnum.VersionNeedUpgrade, item, 0, "", "");
                 }
+                AppReport(status, item, 0, "", "");
             });
         }
 

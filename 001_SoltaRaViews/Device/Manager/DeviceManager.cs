@@ -1,5 +1,6 @@
 using Device.Models;
 using HidDfuAPI;
+using SoltaRa.Utils;
 using System.Threading.Tasks;
 
 namespace Device.Manager
@@ -42,7 +43,7 @@ namespace Device.Manager
                 ProductName = device.ProductName,
                 VID = device.VID,
                 PID = device.PID,
-                ProductImageName = device.VID.ToString("X4") + "_" + device.PID.ToString("X4") + ".png"
+                ProductImageName = StringUtils.UShortToHexStrFill(device.VID) + "_" + StringUtils.UShortToHexStrFill(device.PID) + ".png"
             };
         }
 
