@@ -166,8 +166,8 @@ namespace SoltaRa.Views.Connect
                     break;
                 case UpgradeVersionStatusEnum.VersionDownloadStart:
                     Application.Current.Dispatcher.Invoke(delegate {
-                        ButtonOperationEnable(false);
                         ShowUpgradeVersionInfo(data);
+                        ButtonOperationEnable(false);
                         // The dialog exists only after the user confirmed an upgrade. Without it,
                         // only the page buttons and the version panel change.
                         if (mUpgradeDialog != null)
@@ -338,7 +338,7 @@ namespace SoltaRa.Views.Connect
         private void ShowUpgradeVersionInfo(UpgradeFirmwareVersionItem? data)
         {
             // The stored item is the one BtnUpgrade later installs. Passing null clears the labels
-            // but leaves the badge as it was.
+            // and disables BtnUpgrade, but leaves the badge as it was.
             mUpgradeFirmwareVersionItem = data;
             UpgradeVersionInfoBG.Visibility = Visibility.Visible;
             if (data != null)
@@ -353,7 +353,7 @@ namespace SoltaRa.Views.Connect
                 LabelUpgradeMsg.Text = "";
             }
 
-            BtnUpgrade.IsEnabled = true;
+            BtnUpgrade.IsEnabled = data != null;
         }
 
         /// <summary>

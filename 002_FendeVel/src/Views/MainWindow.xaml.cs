@@ -34,6 +34,8 @@ public partial class MainWindow : Window
             }
             catch
             {
+                // An install that throws is shown as an exit, as Install reports its own failures.
+                FileUpdateHandle(FileUpdateStatus.Exit, 0);
             }
             finally
             {
