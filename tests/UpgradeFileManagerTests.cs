@@ -65,13 +65,13 @@ public class UpgradeFileManagerTests
         var reports = Firmware(() => UpgradeFileManager.Instance.CheckFirmwareVersion("Other", "FFFF", "FFFF", "1.0.0"), CHECK_RESULTS);
 
         Assert.Equal(UpgradeVersionStatusEnum.None, Assert.Single(reports).Status);
-        Assert.Null(UpgradeFileManager.Instance.GetFirmwareVersinListInfo("Other", "FFFF", "FFFF"));
+        Assert.Null(UpgradeFileManager.Instance.GetFirmwareVersionListInfo("Other", "FFFF", "FFFF"));
     }
 
     [Fact]
     public void TheVersionListIsNewestFirst()
     {
-        var data = UpgradeFileManager.Instance.GetFirmwareVersinListInfo("Demo", VID, PID)!;
+        var data = UpgradeFileManager.Instance.GetFirmwareVersionListInfo("Demo", VID, PID)!;
 
         Assert.Equal(new[] { "1.2.0", "1.1.0", "1.0.0" }, Enumerable.Range(0, data.Count).Select(i => data[i].VersionName));
     }
@@ -97,7 +97,7 @@ public class UpgradeFileManagerTests
     [Fact]
     public void CancelStopsTheDownload()
     {
-        UpgradeFileManager.Instance.SetUpgradeFirmwareVersion(UpgradeFileManager.Instance.GetFirmwareVersinListInfo("Demo", VID, PID)![1]);
+        UpgradeFileManager.Instance.SetUpgradeFirmwareVersion(UpgradeFileManager.Instance.GetFirmwareVersionListInfo("Demo", VID, PID)![1]);
 
         var reports = Firmware(UpgradeFileManager.Instance.DownloadFirmwareVersion, UpgradeVersionStatusEnum.VersionDownloadCancel, UpgradeVersionStatusEnum.VersionReadyInstall);
 

@@ -106,7 +106,7 @@ namespace SoltaRa.Upgrade
         /// The device's firmware versions from the server, newest first, or null when the server has
         /// none or can't be read.
         /// </summary>
-        public UpgradeFirmwareVersionListData? GetFirmwareVersinListInfo(string productName, string vid, string pid)
+        public UpgradeFirmwareVersionListData? GetFirmwareVersionListInfo(string productName, string vid, string pid)
         {
             try
             {
@@ -129,7 +129,7 @@ namespace SoltaRa.Upgrade
         {
             Task.Run(() =>
             {
-                UpgradeFirmwareVersionListData? data = GetFirmwareVersinListInfo(productName, vid, pid);
+                UpgradeFirmwareVersionListData? data = GetFirmwareVersionListInfo(productName, vid, pid);
                 if (data == null || data.Count == 0)
                 {
                     FirmwareReport(UpgradeVersionStatusEnum.None, null, 0, "");

@@ -22,7 +22,7 @@ namespace SoltaRa.Utils
         public const string OtherVersion_InstalledTitle = "OtherVersion_InstalledTitle";
         public const string OtherVersion_LatestVersionTitle = "OtherVersion_LatestVersionTitle";
         public const string OtherVersion_OldVersionTitle = "OtherVersion_OldVersionTitle";
-        public const string Setting_AppSetingTitle = "Setting_AppSetingTitle";
+        public const string Setting_AppSettingTitle = "Setting_AppSettingTitle";
         public const string Setting_CheckUpdateTitle = "Setting_CheckUpdateTitle";
         public const string Setting_LocalUpgradeTitle = "Setting_LocalUpgradeTitle";
         public const string Setting_SoftwareVersionTitle = "Setting_SoftwareVersionTitle";

@@ -363,13 +363,13 @@ namespace SoltaRa.Views.Connect
         private void UpgradeStatusChangedHandle(DeviceUpgradeStatusEnum status, int progress, string msg)
         {
             Application.Current.Dispatcher.Invoke(delegate {
-                string strVersonTitle = "";
+                string strVersionTitle = "";
                 if (mUpgradeDialog != null)
                 {
                     // The version title is read only for the log line.
-                    strVersonTitle = mUpgradeDialog.GetVersionTitle();
+                    strVersionTitle = mUpgradeDialog.GetVersionTitle();
                 }
-                LogUtil.Info(TAG, strVersonTitle + ", UpgradeStatusChanged status = " + status.ToString() + ", progress = " + progress + ", msg = " + msg);
+                LogUtil.Info(TAG, strVersionTitle + ", UpgradeStatusChanged status = " + status.ToString() + ", progress = " + progress + ", msg = " + msg);
                 if (DeviceUpgradeStatusEnum.Start == status)
                 {
                     if (mUpgradeDialog != null)
@@ -482,7 +482,7 @@ namespace SoltaRa.Views.Connect
             if (view != null)
             {
                 view.SetOlderVersionConfirmClick(new OlderVersionConfirmCallback(InstallVersionConfirmHandle));
-                view.SetLocalVersionComfirmClick(new LocalVersionConfirmCallback(LocalVersionComfirmHandle));
+                view.SetLocalVersionConfirmClick(new LocalVersionConfirmCallback(LocalVersionConfirmHandle));
             }
         }
 
@@ -495,7 +495,7 @@ namespace SoltaRa.Views.Connect
             }
         }
 
-        private void LocalVersionComfirmHandle(string filepath)
+        private void LocalVersionConfirmHandle(string filepath)
         {
             if (filepath != null)
             {

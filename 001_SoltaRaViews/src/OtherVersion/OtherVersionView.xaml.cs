@@ -56,7 +56,7 @@ namespace SoltaRa.Views.OtherVersion
             // is blanked before the asynchronous load fills it.
             UpdateUI();
             UpdateLanguage();
-            UpdateBtnLocalUpdateVisibility();
+            UpdateBtnLocalUpgradeVisibility();
             ClearLatestVersionInfo();
             InitViews();
         }
@@ -70,7 +70,7 @@ namespace SoltaRa.Views.OtherVersion
             mOlderVersionConfirmClick = callback;
         }
 
-        public void SetLocalVersionComfirmClick(LocalVersionConfirmCallback callback)
+        public void SetLocalVersionConfirmClick(LocalVersionConfirmCallback callback)
         {
             mLocalVersionConfirmClick = callback;
         }
@@ -80,7 +80,7 @@ namespace SoltaRa.Views.OtherVersion
             LogUtil.Info(TAG, "Page_Loaded");
             // Re-read on every load so a toggle changed on the settings page takes effect when
             // this page is shown again.
-            UpdateBtnLocalUpdateVisibility();
+            UpdateBtnLocalUpgradeVisibility();
         }
 
         private void Page_Unloaded(object sender, RoutedEventArgs e)
@@ -89,7 +89,7 @@ namespace SoltaRa.Views.OtherVersion
         }
 
 
-        private void UpdateBtnLocalUpdateVisibility()
+        private void UpdateBtnLocalUpgradeVisibility()
         {
             if (Config.ConfigManager.Instance.IsLocalUpgradeEnable())
             {
@@ -104,8 +104,8 @@ namespace SoltaRa.Views.OtherVersion
         private void BtnLocalUpgrade_Click(object sender, RoutedEventArgs e)
         {
             mOpenFileDialog.Filter = "二进制文件(*.bin) | *.bin";
-            var reuslt = mOpenFileDialog.ShowDialog();
-            if (reuslt == true)
+            var result = mOpenFileDialog.ShowDialog();
+            if (result == true)
             {
                 string filename = mOpenFileDialog.FileName;
                 UpgradeFirmware(filename);
@@ -217,7 +217,7 @@ namespace SoltaRa.Views.OtherVersion
                     string vid = StringUtils.UShortToHexStrFill(item.VID);
                     string pid = StringUtils.UShortToHexStrFill(item.PID);
 
-                    UpgradeFirmwareVersionListData data = UpgradeFileManager.Instance.GetFirmwareVersinListInfo(productName, vid, pid);
+                    UpgradeFirmwareVersionListData data = UpgradeFileManager.Instance.GetFirmwareVersionListInfo(productName, vid, pid);
                     // data[0] is treated as the latest version, and the remaining entries form the
                     // older-version list.
                     if (data != null && data.Count > 0)
@@ -306,12 +306,12 @@ namespace SoltaRa.Views.OtherVersion
 
         private void BtnInstall_Click(object sender, RoutedEventArgs e)
         {
-            Button buttion = sender as Button;
-            if (buttion != null)
+            Button button = sender as Button;
+            if (button != null)
             {
-                LogUtil.Info(TAG, "index = " + buttion.Tag?.ToString());
+                LogUtil.Info(TAG, "index = " + button.Tag?.ToString());
 
-                int index = int.Parse(buttion.Tag.ToString());
+                int index = int.Parse(button.Tag.ToString());
                 // Bounds check against the current list, since the Tag comes from the bound row.
                 if (index >= 0 && index < VersionList.Count)
                 {

@@ -226,7 +226,7 @@ namespace SoltaRa.Views.Setting
 
         private void UpdateLanguage()
         {
-            LabelAppTitle.Text = PageViewUtils.GetLanguageString(TextConstUtils.Setting_AppSetingTitle);
+            LabelAppTitle.Text = PageViewUtils.GetLanguageString(TextConstUtils.Setting_AppSettingTitle);
 
             // Cleared first so repeated calls do not keep appending tags. Test and Pre are
             // exclusive, with Test taking precedence. The Log and Test Mode tags are added
