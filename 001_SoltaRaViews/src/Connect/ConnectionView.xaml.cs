@@ -412,7 +412,7 @@ namespace SoltaRa.Views.Connect
                         // Install progress fills the 90% left after the download share, using
                         // integer math: progress 50 gives 10 + 50*90/100 = 55, and progress 100
                         // gives exactly 100.
-                        int step = FILE_DOWNLOAD_PERCENT + (progress * (100 - FILE_DOWNLOAD_PERCENT) / UPGRADE_PERCENT_FULL);
+                        int step = FILE_DOWNLOAD_PERCENT + (progress * (UPGRADE_PERCENT_FULL - FILE_DOWNLOAD_PERCENT) / UPGRADE_PERCENT_FULL);
                         string title = PageViewUtils.GetLanguageString(TextConstUtils.Upgrade_StatusUpgradeMsg);
                         string detail = "";
                         // Because of the 10% offset, step reaches 15 at progress 6 and 95 at
@@ -422,7 +422,7 @@ namespace SoltaRa.Views.Connect
                         {
                             detail = PageViewUtils.GetLanguageString(TextConstUtils.Upgrade_StatusDetail1Msg);
                         }
-                        else if (step >= 95 && step < 100)
+                        else if (step >= 95 && step < UPGRADE_PERCENT_FULL)
                         {
                             detail = PageViewUtils.GetLanguageString(TextConstUtils.Upgrade_StatusDetail2Msg);
                         }
@@ -448,8 +448,7 @@ namespace SoltaRa.Views.Connect
                         string title = PageViewUtils.GetLanguageString(TextConstUtils.Upgrade_StatusFailedMsg);
                         string detail = PageViewUtils.GetLanguageString(TextConstUtils.Upgrade_StatusDetail4Msg);
                         // The failure text shown is the message passed in by the device layer.
-                        string content = msg;
-                        mUpgradeDialog.SetUpgradeFinishStatus(title, detail, content);
+                        mUpgradeDialog.SetUpgradeFinishStatus(title, detail, msg);
                     }
                 }
                 else if (DeviceUpgradeStatusEnum.Finish == status)
@@ -576,7 +575,7 @@ namespace SoltaRa.Views.Connect
         {
             if (mUpgradeDialog != null)
             {
-                MainContent.Children.Remove(mUpgradeDialog);;
+                MainContent.Children.Remove(mUpgradeDialog);
 
                 MainWindow.BtnMenuVisibility(true);
 

@@ -130,7 +130,7 @@ namespace SoltaRa.Views.Setting
                             // No Maximum is set in XAML, so the WPF default of 100 applies and
                             // progress is read as a percentage. RangeBase coerces values outside
                             // 0..100 to the nearest bound.
-                            ProgressBarDownload.Value = (double)progress;
+                            ProgressBarDownload.Value = progress;
                         });
 
                     }
@@ -279,11 +279,11 @@ namespace SoltaRa.Views.Setting
         {
             if (ConfigManager.Instance.IsLocalUpgradeEnable())
             {
-                BtnLocalUpgradeImage.Source = PageViewUtils.GetImage("btn_switch_on.png") as ImageSource;
+                BtnLocalUpgradeImage.Source = PageViewUtils.GetImage("btn_switch_on.png");
             }
             else
             {
-                BtnLocalUpgradeImage.Source = PageViewUtils.GetImage("btn_switch_off.png") as ImageSource;
+                BtnLocalUpgradeImage.Source = PageViewUtils.GetImage("btn_switch_off.png");
             }
         }
 
